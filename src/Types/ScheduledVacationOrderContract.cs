@@ -5,6 +5,9 @@ using System.Text;
 
 namespace Solo.Connector1C.Client.Types
 {
+    /// <summary>
+    /// Rules that every scheduled vacation order request and its message id follow.
+    /// </summary>
     public static class ScheduledVacationOrderContract
     {
         public static void Validate(ScheduledVacationOrderRequest? request)
