@@ -28,7 +28,7 @@ namespace Solo.Connector1C.Client
 
             // The requested types go out as a JSON array of enum names, because the shared options
             // serialize enums as strings.
-            var response = await httpclient.PostAsJsonAsync("api/v1/getMessages", messageTypes, Connector1CJsonHelper.Options, ct);
+            using var response = await httpclient.PostAsJsonAsync("api/v1/getMessages", messageTypes, Connector1CJsonHelper.Options, ct);
             if (!response.IsSuccessStatusCode)
             {
                 // Only the reason phrase is reported; the response body is never read on failure.
@@ -86,7 +86,7 @@ namespace Solo.Connector1C.Client
         {
             var httpclient = _httpClientFactory.CreateClient("Connector1CHttpClient");
 
-            var response = await httpclient.PostAsJsonAsync("api/v1/sendMessages", messages, Connector1CJsonHelper.Options, ct);
+            using var response = await httpclient.PostAsJsonAsync("api/v1/sendMessages", messages, Connector1CJsonHelper.Options, ct);
             if (!response.IsSuccessStatusCode)
             {
                 throw new Exception("Failed to send messages: " + response.ReasonPhrase);
@@ -100,7 +100,7 @@ namespace Solo.Connector1C.Client
         public async Task ConfirmProcessedMessages(List<Guid> processedMessagesIds, CancellationToken ct)
         {
             var httpclient = _httpClientFactory.CreateClient("Connector1CHttpClient");
-            var response = await httpclient.PostAsJsonAsync("api/v1/confirmProcessedMessages", processedMessagesIds, Connector1CJsonHelper.Options, ct);
+            using var response = await httpclient.PostAsJsonAsync("api/v1/confirmProcessedMessages", processedMessagesIds, Connector1CJsonHelper.Options, ct);
             if (!response.IsSuccessStatusCode)
             {
                 throw new Exception("Failed to send confirmation messages: " + response.ReasonPhrase);

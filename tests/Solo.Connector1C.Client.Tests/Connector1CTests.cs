@@ -19,12 +19,13 @@ namespace Solo.Connector1C.Client.Tests
             public string Answer = "[]";
             public HttpRequestMessage? Request;
             public string? Body;
+            public HttpResponseMessage? Response;
 
             protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
             {
                 Request = request;
                 Body = request.Content == null ? null : await request.Content.ReadAsStringAsync(ct);
-                return new HttpResponseMessage(Status)
+                return Response = new HttpResponseMessage(Status)
                 {
                     ReasonPhrase = "Broken",
                     Content = new StringContent(Answer, Encoding.UTF8, "application/json"),
@@ -49,6 +50,10 @@ namespace Solo.Connector1C.Client.Tests
             Assert.Equal(body, _handler.Body);
         }
 
+        // A disposed response has disposed its content, which then refuses to be read.
+        private Task AssertResponseDisposed() =>
+            Assert.ThrowsAsync<ObjectDisposedException>(() => _handler.Response!.Content.ReadAsStringAsync());
+
         [Fact]
         public async Task GetPendingMessagesPostsTypeNamesAndReadsTheAnswer()
         {
@@ -61,6 +66,7 @@ namespace Solo.Connector1C.Client.Tests
             AssertSent(HttpMethod.Post, "api/v1/getMessages", "[\"VacationOrder\",\"PlanningVacationDays\"]");
             Assert.Equal(id, Assert.Single(messages).Id);
             Assert.Equal(ConnectorMessageType.VacationOrder, messages[0].Type);
+            await AssertResponseDisposed();
 
             _handler.Answer = "null";
             Assert.Empty(await _connector.GetPendingMessages(new List<ConnectorMessageType>(), CancellationToken.None));
@@ -73,8 +79,10 @@ namespace Solo.Connector1C.Client.Tests
             await _connector.SendMessages(new List<ConnectorMessage> { message }, CancellationToken.None);
             AssertSent(HttpMethod.Post, "api/v1/sendMessages",
                 $"[{{\"Id\":\"{message.Id}\",\"Type\":\"VacationSchedule\",\"JsonValue\":\"{{}}\"}}]");
+            await AssertResponseDisposed();
             await _connector.ConfirmProcessedMessages(new List<Guid> { message.Id }, CancellationToken.None);
             AssertSent(HttpMethod.Post, "api/v1/confirmProcessedMessages", $"[\"{message.Id}\"]");
+            await AssertResponseDisposed();
         }
 
         [Fact]
@@ -106,7 +114,10 @@ namespace Solo.Connector1C.Client.Tests
                 () => _connector.SendMessages(new List<ConnectorMessage>(), CancellationToken.None),
                 () => _connector.ConfirmProcessedMessages(new List<Guid>(), CancellationToken.None),
             })
+            {
                 Assert.Contains("Broken", (await Assert.ThrowsAsync<Exception>(call)).Message);
+                await AssertResponseDisposed();
+            }
             await Assert.ThrowsAsync<HttpRequestException>(
                 () => _connector.GetOutgoingMessageStatuses(new List<Guid>(), CancellationToken.None));
             await Assert.ThrowsAsync<HttpRequestException>(
