@@ -59,7 +59,7 @@ namespace Solo.Connector1C.Client
             }
         }
 
-        public async Task<List<Types.ScheduledVacationOrderRequest>> GetScheduledVacationOrderRequests(int offset, int count, CancellationToken ct)
+        public async Task<List<ScheduledVacationOrderRequest>> GetScheduledVacationOrderRequests(int offset, int count, CancellationToken ct)
         {
             var httpClient = _httpClientFactory.CreateClient("Connector1CHttpClient");
             // Paging is offset-based, so offset and count go into the query string unvalidated;
@@ -69,7 +69,7 @@ namespace Solo.Connector1C.Client
             try
             {
                 response.EnsureSuccessStatusCode();
-                return await response.Content.ReadFromJsonAsync<List<Types.ScheduledVacationOrderRequest>>(
+                return await response.Content.ReadFromJsonAsync<List<ScheduledVacationOrderRequest>>(
                     Connector1CJsonHelper.Options, ct) ?? new();
             }
             finally

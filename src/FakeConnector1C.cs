@@ -158,7 +158,7 @@ namespace Solo.Connector1C.Client
                         message.HandleTime ??= handleTime;
         }
 
-        public Task<List<Types.ScheduledVacationOrderRequest>> GetScheduledVacationOrderRequests(
+        public Task<List<ScheduledVacationOrderRequest>> GetScheduledVacationOrderRequests(
             int offset,
             int count,
             CancellationToken ct)
@@ -168,7 +168,7 @@ namespace Solo.Connector1C.Client
                 return Task.FromResult(_outgoingMessageById.Values
                     .Where(x => x.Type == ConnectorMessageType.ScheduledVacationOrderRequest)
                     .OrderBy(x => x.Id).Skip(offset).Take(count)
-                    .Select(x => JsonSerializer.Deserialize<Types.ScheduledVacationOrderRequest>(
+                    .Select(x => JsonSerializer.Deserialize<ScheduledVacationOrderRequest>(
                         x.JsonValue, Connector1CJsonHelper.Options)!).ToList());
         }
 
@@ -185,13 +185,13 @@ namespace Solo.Connector1C.Client
                     {
                         if (x.Type == ConnectorMessageType.ScheduledVacationOrderRequest)
                         {
-                            var request = JsonSerializer.Deserialize<Types.ScheduledVacationOrderRequest>(
+                            var request = JsonSerializer.Deserialize<ScheduledVacationOrderRequest>(
                                 x.JsonValue, Connector1CJsonHelper.Options);
                             // The request is validated, and its id must equal the one derived from
                             // OperationId and Revision, so every revision maps to exactly one
                             // message id.
-                            Types.ScheduledVacationOrderContract.Validate(request);
-                            if (x.Id != Types.ScheduledVacationOrderContract.MessageId(
+                            ScheduledVacationOrderContract.Validate(request);
+                            if (x.Id != ScheduledVacationOrderContract.MessageId(
                                     request!.OperationId, request.Revision))
                                 throw new ArgumentException(
                                     "Invalid scheduled vacation order message ID.");
@@ -216,7 +216,7 @@ namespace Solo.Connector1C.Client
                         throw new InvalidOperationException("Conflicting vacation schedule.");
                     if (x.Type == ConnectorMessageType.VacationSchedule)
                     {
-                        var schedule = JsonSerializer.Deserialize<Types.VacationSchedule>(
+                        var schedule = JsonSerializer.Deserialize<VacationSchedule>(
                             x.JsonValue,
                             Connector1CJsonHelper.Options)
                             ?? throw new ArgumentException("Invalid vacation schedule.");
